@@ -43,7 +43,7 @@ namespace Authenticator
                     response.EnsureSuccessStatusCode();
 
                     var token = await response.Content.ReadAsStringAsync();
-                    ProcessResponse(token);
+                    ProcessResponse(token, username);
                     return true;
                     
                 }
@@ -70,10 +70,10 @@ namespace Authenticator
             return false;
         }
 
-        private void ProcessResponse(string responseData)
+        private void ProcessResponse(string responseData, string username)
         {
             JwtTokenGenerator jwtTokenGenerator = new JwtTokenGenerator(this.secretKey, this.issuer, this.audience);
-            _token = jwtTokenGenerator.GenerateToken("total-battle-bot");
+            _token = jwtTokenGenerator.GenerateToken(username);
             _tokenExpiry = DateTime.Now.AddDays(1);
         }
     }

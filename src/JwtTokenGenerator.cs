@@ -21,7 +21,7 @@ namespace Authenticator
         public string GenerateToken(string username)
         {
             // Set the expiration time of the token
-            var tokenExpiration = DateTime.Now.AddMinutes(30);
+            var tokenExpiration = DateTime.Now.AddDays(1);
 
             // Define the signing credentials using a symmetric key and the specified algorithm
             var signingCredentials = new SigningCredentials(new SymmetricSecurityKey(Convert.FromBase64String(_secretKey)), SecurityAlgorithms.HmacSha256);

@@ -2,6 +2,7 @@ using System;
 using System.IdentityModel.Tokens.Jwt;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading.Tasks;
 using Microsoft.IdentityModel.Tokens;
 using Xunit;
@@ -50,6 +51,9 @@ namespace Authenticator.Tests
         {
             Assert.True(await _authManager.Login("alice", "secret"));
             Assert.True(_authManager.IsAuthenticated());
+            var token = new JwtSecurityToken((string)typeof(AuthManager).GetField("_token", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_authManager));
+            Assert.Equal("alice", token.Subject);
+            Assert.True(token.ValidTo > DateTime.UtcNow.AddHours(23));
         }
 
         [Fact]

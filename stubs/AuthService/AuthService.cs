@@ -1,6 +1,5 @@
 // Stand-in for the real sign-in service, which can't be had here.
-// AuthService <prefix> <api-key> <name:password>...: a POST with that x-api-key whose JSON body
-// names an account with its password gets 200 and a new token text; anything else gets 401.
+// A POST with its x-api-key and a JSON name:password it holds gets 200 and a token; else 401.
 using System;
 using System.Collections.Generic;
 using System.IO;
