@@ -7,7 +7,6 @@ namespace Authenticator
 {
     public class AuthManager
     {
-        private static readonly JwtTokenGenerator jwtTokenGenerator;
         private string _token;
         private string secretKey;
         private string issuer;
