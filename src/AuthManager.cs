@@ -41,8 +41,8 @@ namespace Authenticator
 
                     response.EnsureSuccessStatusCode();
 
-                    var token = await response.Content.ReadAsStringAsync();
-                    ProcessResponse(token, username);
+                    var responseData = await response.Content.ReadAsStringAsync();
+                    ProcessResponse(responseData, username);
                     return true;
                     
                 }
